@@ -1731,11 +1731,11 @@ namespace ConfigurationManagement
                         
                     }
                 }
-                catch(Exception e)
+                catch(Exception err)
                 {
                     // Parsing errors on a short or malformed reply are logged, and the button is
                     // still restored below.
-                    Tool.log4netHelper.Error(e);
+                    Tool.log4netHelper.Error(err);
                 }
 
                 showProcessControl.SetBtnShow();
