@@ -327,6 +327,7 @@ namespace ConfigurationManagement
                                                 g1.Visibility = Visibility.Collapsed;
                                                 g2.Visibility = Visibility.Collapsed;
                                                 g3.Visibility = Visibility.Collapsed;
+                                                g4.Visibility = Visibility.Collapsed;
                                                 g5.Visibility = Visibility.Collapsed;
                                                 g6.Visibility = Visibility.Collapsed;
                                             });
