@@ -82,13 +82,28 @@ namespace ConfigurationManagement.Tests
         }
 
         [Fact]
-        public async Task BatchWrite_SendsAOneByteSettingUnpadded()
+        public async Task BatchWrite_SendsAOneByteSettingUnpadded_AndGetsItsReplyWhileTheScriptTestListens()
         {
             using var pty = new PtyDevice();
             // 写入入网方式: only frame 2 is padded to two bytes.
             var write = Task.Run(() => pty.Service.SendAsync(new Package(0x16, new byte[] { 0x01 }), 0x16));
             Assert.Equal("CEDE160117ECED", pty.Read(7).ToHexString());
             pty.Write(Frame(0x16, 0x00));
+            Assert.Equal(0x16, (await write).Frame);
+
+            // The script test is still busy with an event when the next write starts, and listens on.
+            var inEvent = new ManualResetEventSlim();
+            var busy = new ManualResetEventSlim();
+            pty.Service.SendLongAsync(new Package(0x06, new byte[] { 0x01 }), 0x06, p => { inEvent.Set(); return busy.Wait(3000); }, 3000);
+            pty.Read(7);
+            pty.Write(Frame(0xFF, 6, 0x06, 0x01, 0x00, 0x00, 0x00, 0xAA));
+            Assert.True(inEvent.Wait(3000));
+            write = Task.Factory.StartNew(() => pty.Service.SendAsync(new Package(0x16, new byte[] { 0x01 }), 0x16), TaskCreationOptions.LongRunning);
+            Thread.Sleep(50);
+            busy.Set();
+            // The device answers at once, while the write still waits its 100 ms to go out.
+            pty.Write(Frame(0x16, 0x00));
+            Assert.Equal("CEDE160117ECED", pty.Read(7).ToHexString());
             Assert.Equal(0x16, (await write).Frame);
         }
 

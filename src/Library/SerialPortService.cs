@@ -124,7 +124,7 @@ namespace ConfigurationManagement.Library
         /// </summary>
         public void SendAsync(Package.Package package,byte frame, Action<Package.Package> action)
         {
-            CachePools = new BlockingCollection<Package.Package>();
+            var cachePools = CachePools = new BlockingCollection<Package.Package>();
             if(Send(package))
             {
                 Task.Run(() =>
@@ -132,7 +132,7 @@ namespace ConfigurationManagement.Library
                     Package.Package p = null;
                     while (true)
                     {
-                        if(CachePools.TryTake(out var data,5000))
+                        if(cachePools.TryTake(out var data,5000))
                         {
                             // Matches frame directly, or a 0xFF reply whose Data is null, shorter
                             // than 2 bytes, or has frame at index 0 or 1. For example, 0xFF with
@@ -164,7 +164,7 @@ namespace ConfigurationManagement.Library
         /// </summary>
         public void SendLongAsync(Package.Package package, byte frame,Func< Package.Package, bool> action, int time)
         {
-            CachePools = new BlockingCollection<Package.Package>();
+            var cachePools = CachePools = new BlockingCollection<Package.Package>();
             if (Send(package))
             {
                 Task.Run(() =>
@@ -173,7 +173,7 @@ namespace ConfigurationManagement.Library
                     while (true)
                     {
                         // The timeout restarts with each received package, matching or not.
-                        if (CachePools.TryTake(out var data, time))
+                        if (cachePools.TryTake(out var data, time))
                         {
                             if (data.Frame == frame || (data.Frame == 0xFF && (!(data.Data != null && data.Data.Length >= 2 && data.Data[0] != frame) || data.Data[1] == frame)))
                             {
@@ -204,14 +204,14 @@ namespace ConfigurationManagement.Library
         /// </summary>
         public Package.Package SendAsync(Package.Package package, byte frame)
         {
-            CachePools = new BlockingCollection<Package.Package>();
+            var cachePools = CachePools = new BlockingCollection<Package.Package>();
             if (Send(package))
             {
               
                     Package.Package p = null;
                     while (true)
                     {
-                        if (CachePools.TryTake(out var data, 5000))
+                        if (cachePools.TryTake(out var data, 5000))
                         {
                             if (data.Frame == frame || (data.Frame == 0xFF && (!(data.Data != null && data.Data.Length >= 2 && data.Data[0] != frame) || data.Data[1] == frame)))
                             {
