@@ -1389,8 +1389,6 @@ namespace ConfigurationManagement
             {
                 byte[] ds = new byte[] { devType };
                 ds = ds.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxPressure, viewModel.PCBaseInfo.MinPressure).ToBytes()).ToArray();
-
-                service.Send(new Library.Package.Package(0x51, ds));
                 packages.Add(new Tuple<string, Library.Package.Package, byte>("写入压力报警", new Library.Package.Package(0x51, ds),0x51));
             }
             // The 232 settings use the same encoding as the 485 ones, with port selector 1.
