@@ -290,6 +290,7 @@ namespace ConfigurationManagement
                                                 g4.Visibility = Visibility.Collapsed;
                                                 g5.Visibility = Visibility.Collapsed;
                                                 g6.Visibility = Visibility.Collapsed;
+                                                img.Source = new BitmapImage(new Uri(@"/Image/gwnormal.png", UriKind.Relative));
                                             });
                                             break;
                                         case 0x05:
@@ -302,6 +303,7 @@ namespace ConfigurationManagement
                                                 g4.Visibility = Visibility.Collapsed;
                                                 g5.Visibility = Visibility.Collapsed;
                                                 g6.Visibility = Visibility.Collapsed;
+                                                img.Source = new BitmapImage(new Uri(@"/Image/gwnormal.png", UriKind.Relative));
                                             });
                                             break;
                                         case 0x06:
@@ -314,6 +316,7 @@ namespace ConfigurationManagement
                                                 g4.Visibility = Visibility.Visible;
                                                 g5.Visibility = Visibility.Collapsed;
                                                 g6.Visibility = Visibility.Collapsed;
+                                                img.Source = new BitmapImage(new Uri(@"/Image/gwnormal.png", UriKind.Relative));
                                             });
                                             break;
                                         case 0x07:
@@ -330,6 +333,7 @@ namespace ConfigurationManagement
                                                 g4.Visibility = Visibility.Collapsed;
                                                 g5.Visibility = Visibility.Collapsed;
                                                 g6.Visibility = Visibility.Collapsed;
+                                                img.Source = new BitmapImage(new Uri(@"/Image/gwnormal.png", UriKind.Relative));
                                             });
                                             break;
                                         case 0x10:
