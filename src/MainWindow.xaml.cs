@@ -1234,20 +1234,20 @@ namespace ConfigurationManagement
                 // This agrees with the decode table in Service_RcvEvent only while that list holds
                 // 1200 … 115200 in the same order. For example, 9600 must sit at index 3 to give
                 // code 0x04. A rate missing from the list gives IndexOf −1, so the code sent is 0.
-                var baut = new Library.Package.Package(0x40, new byte[] { 0x00, (byte)(Tool.SerialPortHelper.GetAllBaudRate().IndexOf(viewModel.PCBaseInfo.BT)+1) });
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485比特率", baut,0x40));
+                var package = new Library.Package.Package(0x40, new byte[] { 0x00, (byte)(Tool.SerialPortHelper.GetAllBaudRate().IndexOf(viewModel.PCBaseInfo.BT)+1) });
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485比特率", package,0x40));
             }
             if (viewModel.DevBaseInfo.DataBit != viewModel.PCBaseInfo.DataBit)
             {
                 // Sends 0 for 7 data bits and 1 for any other value, the inverse of the read
                 // mapping.
-                var baut = new Library.Package.Package(0x41, new byte[] { 0x00, (byte)(viewModel.PCBaseInfo.DataBit==7 ? 0x00 : 0x01) });
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485数据率",baut ,0x41));
+                var package = new Library.Package.Package(0x41, new byte[] { 0x00, (byte)(viewModel.PCBaseInfo.DataBit==7 ? 0x00 : 0x01) });
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485数据率",package ,0x41));
             }
             if (viewModel.DevBaseInfo.StopBit != viewModel.PCBaseInfo.StopBit)
             {
-                var baut = new Library.Package.Package(0x42, new byte[] { 0x00, (byte)(viewModel.PCBaseInfo.StopBit==1 ? 0x00 : 0x01) });
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485停止", baut, 0x42));
+                var package = new Library.Package.Package(0x42, new byte[] { 0x00, (byte)(viewModel.PCBaseInfo.StopBit==1 ? 0x00 : 0x01) });
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485停止", package, 0x42));
             }
             if (viewModel.DevBaseInfo.ParityBit != viewModel.PCBaseInfo.ParityBit)
             {
@@ -1255,16 +1255,16 @@ namespace ConfigurationManagement
                 // Odd, Even, Mark, Space to match the read side. A value not in the list, such as
                 // the empty string left by an unknown code on read, gives −1, which the byte cast
                 // turns into 0xFF.
-                var baut = new Library.Package.Package(0x43, new byte[] { 0x00, (byte)(Tool.SerialPortHelper.GetAllParityName().IndexOf(viewModel.PCBaseInfo.ParityBit)) });
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485ParityBit", baut, 0x43));
+                var package = new Library.Package.Package(0x43, new byte[] { 0x00, (byte)(Tool.SerialPortHelper.GetAllParityName().IndexOf(viewModel.PCBaseInfo.ParityBit)) });
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485ParityBit", package, 0x43));
             }
             // The delay goes out big-endian, high byte first. For example, 500 becomes 0x01 0xF4,
             // matching the decode in Service_RcvEvent.
             if (viewModel.DevBaseInfo.Delay485 != viewModel.PCBaseInfo.Delay485)
             {
                 //大的在前
-                var baut = new Library.Package.Package(0x44, new byte[] { (byte)((viewModel.PCBaseInfo.Delay485 >> 8) & 0xFF), (byte)(viewModel.PCBaseInfo.Delay485 & 0xFF) });
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485延时", baut, 0x44));
+                var package = new Library.Package.Package(0x44, new byte[] { (byte)((viewModel.PCBaseInfo.Delay485 >> 8) & 0xFF), (byte)(viewModel.PCBaseInfo.Delay485 & 0xFF) });
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入485延时", package, 0x44));
             }
             #endregion
             // Both cycles go together if either changed, because the frame always carries both.
@@ -1274,14 +1274,14 @@ namespace ConfigurationManagement
                 // big-endian, matching the 0x50 reply. Only the low 24 bits are kept. For example,
                 // 3600 becomes 00 0E 10. The cycle text boxes clamp at 86400 (0x015180), which
                 // fits.
-                var baut =new byte[]{ devType };
-                baut = baut.Concat(new byte[] { (byte)((viewModel.PCBaseInfo.SendCycle >> 16) & 0xFF),
+                var payload =new byte[]{ devType };
+                payload = payload.Concat(new byte[] { (byte)((viewModel.PCBaseInfo.SendCycle >> 16) & 0xFF),
                 (byte)((viewModel.PCBaseInfo.SendCycle >> 8) & 0xFF),
                 (byte)(viewModel.PCBaseInfo.SendCycle & 0xFF),
                 (byte)((viewModel.PCBaseInfo.CollectCycle >> 16) & 0xFF),
                 (byte)((viewModel.PCBaseInfo.CollectCycle >> 8) & 0xFF),
                 (byte)(viewModel.PCBaseInfo.CollectCycle & 0xFF)}).ToArray();
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入周期", new Library.Package.Package(0x50, baut), 0x50));
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入周期", new Library.Package.Package(0x50, payload), 0x50));
             }
             // Types 1 and 2 carry a temperature and a humidity value. For them alarm, threshold
             // and calibration always go as a pair in one 0xFF compound frame, even if only one
@@ -1293,13 +1293,13 @@ namespace ConfigurationManagement
                 if (viewModel.DevBaseInfo.MaxTemp != viewModel.PCBaseInfo.MaxTemp || viewModel.DevBaseInfo.MinTemp != viewModel.PCBaseInfo.MinTemp||
                     viewModel.DevBaseInfo.MaxHum != viewModel.PCBaseInfo.MaxHum || viewModel.DevBaseInfo.MinHum != viewModel.PCBaseInfo.MinHum)
                 {
-                    var baut = new byte[] { 0x51, devType };
-                    baut = baut.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxTemp, viewModel.PCBaseInfo.MinTemp).ToBytes()).ToArray();
+                    var payload = new byte[] { 0x51, devType };
+                    payload = payload.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxTemp, viewModel.PCBaseInfo.MinTemp).ToBytes()).ToArray();
 
-                    var baut2= new byte[] { 0x51, devType };
-                    baut2 = baut2.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxHum, viewModel.PCBaseInfo.MinHum).ToBytes()).ToArray();
+                    var payload2= new byte[] { 0x51, devType };
+                    payload2 = payload2.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxHum, viewModel.PCBaseInfo.MinHum).ToBytes()).ToArray();
 
-                    var al = baut.Concat(baut2).ToArray();
+                    var al = payload.Concat(payload2).ToArray();
 
                     // The leading byte is the length of everything after it, 20 here. The 0xFF
                     // reply handler drops it before parsing.
@@ -1307,26 +1307,26 @@ namespace ConfigurationManagement
                 }
                 if (viewModel.DevBaseInfo.ThresholdTemp != viewModel.PCBaseInfo.ThresholdTemp || viewModel.DevBaseInfo.ThresholdHum != viewModel.PCBaseInfo.ThresholdHum)
                 {
-                    var baut = new byte[] { 0x53, devType };
-                    baut = baut.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdTemp)).ToArray();
+                    var payload = new byte[] { 0x53, devType };
+                    payload = payload.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdTemp)).ToArray();
 
-                    var baut2 = new byte[] { 0x53, devType };
-                    baut2 = baut2.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdHum)).ToArray();
+                    var payload2 = new byte[] { 0x53, devType };
+                    payload2 = payload2.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdHum)).ToArray();
 
-                    var al =baut.Concat(baut2).ToArray();
+                    var al =payload.Concat(payload2).ToArray();
 
                     packages.Add(new Tuple<string, Library.Package.Package, byte>("写入阈值", new Library.Package.Package(0xFF, new byte[] { (byte)al.Length }.Concat(al).ToArray()),0xFF));
                 }
                 if (viewModel.DevBaseInfo.KCal != viewModel.PCBaseInfo.KCal || viewModel.DevBaseInfo.BCal != viewModel.PCBaseInfo.BCal||
                     viewModel.DevBaseInfo.KCal1 != viewModel.PCBaseInfo.KCal1 || viewModel.DevBaseInfo.BCal1 != viewModel.PCBaseInfo.BCal1)
                 {
-                    var baut = new byte[] { 0x52, devType };
-                    baut = baut.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.KCal, viewModel.PCBaseInfo.BCal).ToBytes()).ToArray();
+                    var payload = new byte[] { 0x52, devType };
+                    payload = payload.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.KCal, viewModel.PCBaseInfo.BCal).ToBytes()).ToArray();
 
-                    var baut2= new byte[] { 0x52, devType };
-                    baut2 = baut2.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.KCal1, viewModel.PCBaseInfo.BCal1).ToBytes()).ToArray();
+                    var payload2= new byte[] { 0x52, devType };
+                    payload2 = payload2.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.KCal1, viewModel.PCBaseInfo.BCal1).ToBytes()).ToArray();
 
-                    var al=baut.Concat(baut2).ToArray();
+                    var al=payload.Concat(payload2).ToArray();
 
                     packages.Add(new Tuple<string, Library.Package.Package, byte>("写入校准值", new Library.Package.Package(0xFF, new byte[] { (byte)al.Length }.Concat(al).ToArray()),0xFF));
                 }
@@ -1337,34 +1337,34 @@ namespace ConfigurationManagement
                 // Other types write each setting in its own frame, prefixed with devType.
                 if (viewModel.DevBaseInfo.MaxTemp != viewModel.PCBaseInfo.MaxTemp || viewModel.DevBaseInfo.MinTemp != viewModel.PCBaseInfo.MinTemp)
                 {
-                    var baut = new byte[] { devType };
-                    baut = baut.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxTemp, viewModel.PCBaseInfo.MinTemp).ToBytes()).ToArray();
-                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入温度报警", new Library.Package.Package(0x51, baut), 0x51));
+                    var payload = new byte[] { devType };
+                    payload = payload.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxTemp, viewModel.PCBaseInfo.MinTemp).ToBytes()).ToArray();
+                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入温度报警", new Library.Package.Package(0x51, payload), 0x51));
                 }
                 if ( viewModel.DevBaseInfo.MaxHum != viewModel.PCBaseInfo.MaxHum || viewModel.DevBaseInfo.MinHum != viewModel.PCBaseInfo.MinHum)
                 {
-                    var baut2 = new byte[] { devType };
-                    baut2 = baut2.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxHum, viewModel.PCBaseInfo.MinHum).ToBytes()).ToArray();
-                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入湿度报警", new Library.Package.Package(0x51, baut2), 0x51));
+                    var payload2 = new byte[] { devType };
+                    payload2 = payload2.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxHum, viewModel.PCBaseInfo.MinHum).ToBytes()).ToArray();
+                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入湿度报警", new Library.Package.Package(0x51, payload2), 0x51));
                 }
                 if (viewModel.DevBaseInfo.ThresholdTemp != viewModel.PCBaseInfo.ThresholdTemp)
                 {
-                    var baut = new byte[] { devType };
-                    baut = baut.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdTemp)).ToArray();
-                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入温度阈值", new Library.Package.Package(0x53, baut), 0x53));
+                    var payload = new byte[] { devType };
+                    payload = payload.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdTemp)).ToArray();
+                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入温度阈值", new Library.Package.Package(0x53, payload), 0x53));
                 }
                 if (viewModel.DevBaseInfo.ThresholdHum != viewModel.PCBaseInfo.ThresholdHum)
                 {
-                    var baut = new byte[] { devType };
-                    baut = baut.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdHum)).ToArray();
-                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入湿度阈值", new Library.Package.Package(0x53, baut), 0x53));
+                    var payload = new byte[] { devType };
+                    payload = payload.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdHum)).ToArray();
+                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入湿度阈值", new Library.Package.Package(0x53, payload), 0x53));
                 }
 
                 if (viewModel.DevBaseInfo.KCal != viewModel.PCBaseInfo.KCal|| viewModel.DevBaseInfo.BCal != viewModel.PCBaseInfo.BCal)
                 {
-                    var baut = new byte[] { devType };
-                    baut = baut.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.KCal, viewModel.PCBaseInfo.BCal).ToBytes()).ToArray();
-                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入校准值", new Library.Package.Package(0x52, baut), 0x52));
+                    var payload = new byte[] { devType };
+                    payload = payload.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.KCal, viewModel.PCBaseInfo.BCal).ToBytes()).ToArray();
+                    packages.Add(new Tuple<string, Library.Package.Package, byte>("写入校准值", new Library.Package.Package(0x52, payload), 0x52));
                 }
             }
 
@@ -1373,48 +1373,48 @@ namespace ConfigurationManagement
             // queued when the two copies differ.
             if (viewModel.DevBaseInfo.ThresholdPressure != viewModel.PCBaseInfo.ThresholdPressure)
             {
-                var baut = new byte[] { devType };
-                baut = baut.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdPressure)).ToArray();
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入压力阈值", new Library.Package.Package(0x53, baut), 0x53));
+                var payload = new byte[] { devType };
+                payload = payload.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdPressure)).ToArray();
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入压力阈值", new Library.Package.Package(0x53, payload), 0x53));
             }
             if (viewModel.DevBaseInfo.ThresholdLight != viewModel.PCBaseInfo.ThresholdLight)
             {
-                var baut = new byte[] { devType };
-                baut = baut.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdLight)).ToArray();
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入光照阈值", new Library.Package.Package(0x53, baut), 0x53));
+                var payload = new byte[] { devType };
+                payload = payload.Concat(Tool.Extend.ToBytes(viewModel.PCBaseInfo.ThresholdLight)).ToArray();
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入光照阈值", new Library.Package.Package(0x53, payload), 0x53));
             }
             if (viewModel.DevBaseInfo.MaxLight != viewModel.PCBaseInfo.MaxLight || viewModel.DevBaseInfo.MinLight != viewModel.PCBaseInfo.MinLight)
             {
-                var baut = new byte[] { devType };
-                baut = baut.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxLight, viewModel.PCBaseInfo.MinLight).ToBytes()).ToArray();
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入光照报警", new Library.Package.Package(0x51, baut), 0x51));
+                var payload = new byte[] { devType };
+                payload = payload.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxLight, viewModel.PCBaseInfo.MinLight).ToBytes()).ToArray();
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入光照报警", new Library.Package.Package(0x51, payload), 0x51));
             }
             if (viewModel.DevBaseInfo.MaxPressure != viewModel.PCBaseInfo.MaxPressure || viewModel.DevBaseInfo.MinPressure != viewModel.PCBaseInfo.MinPressure)
             {
-                byte[] ds = new byte[] { devType };
-                ds = ds.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxPressure, viewModel.PCBaseInfo.MinPressure).ToBytes()).ToArray();
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入压力报警", new Library.Package.Package(0x51, ds),0x51));
+                byte[] payload = new byte[] { devType };
+                payload = payload.Concat(new Library.Package.FreqPackage(viewModel.PCBaseInfo.MaxPressure, viewModel.PCBaseInfo.MinPressure).ToBytes()).ToArray();
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入压力报警", new Library.Package.Package(0x51, payload),0x51));
             }
             // The 232 settings use the same encoding as the 485 ones, with port selector 1.
             if (viewModel.DevBaseInfo.rs232BT != viewModel.PCBaseInfo.rs232BT)
             {
-                var baut = new Library.Package.Package(0x40, new byte[] { 0x01, (byte)(Tool.SerialPortHelper.GetAllBaudRate().IndexOf(viewModel.PCBaseInfo.rs232BT) + 1) });
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入232比特率", baut,0x40));
+                var package = new Library.Package.Package(0x40, new byte[] { 0x01, (byte)(Tool.SerialPortHelper.GetAllBaudRate().IndexOf(viewModel.PCBaseInfo.rs232BT) + 1) });
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入232比特率", package,0x40));
             }
             if (viewModel.DevBaseInfo.rs232DataBit != viewModel.PCBaseInfo.rs232DataBit)
             {
-                var baut = new Library.Package.Package(0x41, new byte[] { 0x01, (byte)(viewModel.PCBaseInfo.rs232DataBit == 7 ? 0x00 : 0x01) });
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入232数据率", baut,0x41));
+                var package = new Library.Package.Package(0x41, new byte[] { 0x01, (byte)(viewModel.PCBaseInfo.rs232DataBit == 7 ? 0x00 : 0x01) });
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入232数据率", package,0x41));
             }
             if (viewModel.DevBaseInfo.rs232StopBit != viewModel.PCBaseInfo.rs232StopBit)
             {
-                var baut = new Library.Package.Package(0x42, new byte[] { 0x01, (byte)(viewModel.PCBaseInfo.rs232StopBit == 1 ? 0x00 : 0x01) });
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入232停止", baut,0x42));
+                var package = new Library.Package.Package(0x42, new byte[] { 0x01, (byte)(viewModel.PCBaseInfo.rs232StopBit == 1 ? 0x00 : 0x01) });
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入232停止", package,0x42));
             }
             if (viewModel.DevBaseInfo.rs232ParityBit != viewModel.PCBaseInfo.rs232ParityBit)
             {
-                var baut = new Library.Package.Package(0x43, new byte[] { 0x01, (byte)(Tool.SerialPortHelper.GetAllParityName().IndexOf(viewModel.PCBaseInfo.rs232ParityBit)) });
-                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入232ParityBit", baut,0x43));
+                var package = new Library.Package.Package(0x43, new byte[] { 0x01, (byte)(Tool.SerialPortHelper.GetAllParityName().IndexOf(viewModel.PCBaseInfo.rs232ParityBit)) });
+                packages.Add(new Tuple<string, Library.Package.Package, byte>("写入232ParityBit", package,0x43));
             }
             #region 脚本处理
             // Walks both script lists by the same index. It relies on PCBaseInfo and DevBaseInfo
@@ -1423,12 +1423,12 @@ namespace ConfigurationManagement
             {
                 if (viewModel.PCBaseInfo.ScriptInfoList[i].ScriptContent != viewModel.DevBaseInfo.ScriptInfoList[i].ScriptContent)
                 {
-                    var baut = Tool.Extend.ToArray(viewModel.PCBaseInfo.ScriptInfoList[i].ScriptContent);
+                    var payload = Tool.Extend.ToArray(viewModel.PCBaseInfo.ScriptInfoList[i].ScriptContent);
                     // Prefixes the content with its length plus one for the index byte, then the
                     // index. For example, "AABBCC" in slot 2 gives 04 02 AA BB CC. The length is a
                     // single byte, so content longer than 254 bytes does not fit.
-                    baut = new byte[] { (byte)(baut.Length + 1) }.Concat(new byte[] { (byte)(i) }).Concat(baut).ToArray();
-                    packages.Add(new Tuple<string, Library.Package.Package, byte>($"设置脚本{i + 1}内容", new Library.Package.Package(0x30,baut),0x30));
+                    payload = new byte[] { (byte)(payload.Length + 1) }.Concat(new byte[] { (byte)(i) }).Concat(payload).ToArray();
+                    packages.Add(new Tuple<string, Library.Package.Package, byte>($"设置脚本{i + 1}内容", new Library.Package.Package(0x30,payload),0x30));
                 }
                 if (viewModel.PCBaseInfo.ScriptInfoList[i].ScriptEnable != viewModel.DevBaseInfo.ScriptInfoList[i].ScriptEnable)
                 {
@@ -1535,29 +1535,29 @@ namespace ConfigurationManagement
         {
             if (gjpz.Width == 400)
             {
-                var ds = new DoubleAnimation();
-                ds.From = 400;
-                ds.To = 20;
-                ds.Duration = new Duration(new TimeSpan(0, 0, 0, 1));
-                ds.EasingFunction = new BounceEase()
+                var animation = new DoubleAnimation();
+                animation.From = 400;
+                animation.To = 20;
+                animation.Duration = new Duration(new TimeSpan(0, 0, 0, 1));
+                animation.EasingFunction = new BounceEase()
                 {
                     Bounces = 5,
                     EasingMode = EasingMode.EaseOut
                 };
-                gjpz.BeginAnimation(WidthProperty, ds);  // 开始动画  
+                gjpz.BeginAnimation(WidthProperty, animation);  // 开始动画  
             }
             else
             {
-                var ds = new DoubleAnimation();
-                ds.From = 20;
-                ds.To = 400;
-                ds.Duration = new Duration(new TimeSpan(0, 0, 0, 1));
-                ds.EasingFunction = new BounceEase()
+                var animation = new DoubleAnimation();
+                animation.From = 20;
+                animation.To = 400;
+                animation.Duration = new Duration(new TimeSpan(0, 0, 0, 1));
+                animation.EasingFunction = new BounceEase()
                 {
                     Bounces = 5,
                     EasingMode = EasingMode.EaseOut
                 };
-                gjpz.BeginAnimation(WidthProperty, ds);  // 开始动画  
+                gjpz.BeginAnimation(WidthProperty, animation);  // 开始动画  
             }
         }
 
