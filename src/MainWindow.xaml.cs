@@ -202,11 +202,11 @@ namespace ConfigurationManagement
             // Connect and disconnect share one button, and the state is read from its caption.
             if(tb_conn.Text== "连接设备")
             {
-                Control.LoadControl ele = new Control.LoadControl("连接中...");
+                Control.LoadControl loadControl = new Control.LoadControl("连接中...");
                 try
                 {
                     
-                    dia.Children.Add(ele);
+                    dia.Children.Add(loadControl);
                     // Opens the port with the selected settings. A failure here is thrown
                     // synchronously and handled by the catch below. Failures inside the reply
                     // callbacks never reach that catch.
@@ -216,7 +216,7 @@ namespace ConfigurationManagement
                     // The first wake-up packet is sent without waiting. The same packet is then
                     // sent again with a callback that gets the reply, or null when none arrives.
                     service.Send(new Library.Package.Package(0x02, new byte[1]));
-                    ele.UpdateText("唤醒设备...");
+                    loadControl.UpdateText("唤醒设备...");
                     service.SendAsync(new Library.Package.Package(0x02, new byte[1]), 0x01, (pack) =>
                     {
                         if (pack != null)
@@ -235,7 +235,7 @@ namespace ConfigurationManagement
                                 viewModel.PCBaseInfo.ScriptInfoList.ToList().ForEach(x => x.PropertyChanged += X_PropertyChanged);
                             }
                             this.Dispatcher.Invoke(() => { this.DataContext = viewModel; });
-                            ele.UpdateText("获取设备型号...");
+                            loadControl.UpdateText("获取设备型号...");
                             // Asks for the device type. An empty or missing reply is treated as a
                             // failed connect and the port is closed.
                             service.SendAsync(new Library.Package.Package(0x02, new byte[]{ 0x03 }), 0x03, (devtype) => {
@@ -417,7 +417,7 @@ namespace ConfigurationManagement
                                     {
                                         viewModel.IsNoStart = false;
                                         tb_conn.Text = "断开连接";
-                                        dia.Children.Remove(ele);
+                                        dia.Children.Remove(loadControl);
                                         showProcessControl = new Control.ShowProcessControl();
                                         showProcessControl.CloseEvent += ShowProcessControl_CloseEvent;
                                         dia.Children.Add(showProcessControl);
@@ -433,8 +433,8 @@ namespace ConfigurationManagement
                                     packages.ForEach((i) => {
                                         all++;
                                         showProcessControl.AddTxt(i.Item1+"...", Colors.Gray);
-                                      var ss= service.SendAsync(i.Item2,i.Item3);
-                                        if(ss==null)
+                                      var reply= service.SendAsync(i.Item2,i.Item3);
+                                        if(reply==null)
                                         {
                                             fail++;
                                             showProcessControl.AddTxt(i.Item1 + " 超时", Colors.Red);
@@ -461,10 +461,10 @@ namespace ConfigurationManagement
                                         // The wake-up succeeded but no type was read, so the port
                                         // is closed and the error is shown.
                                         service?.Close();
-                                        dia.Children.Remove(ele);
-                                        Control.ShowControl cc = new Control.ShowControl( "无法获取设备类型");
-                                        cc.CloseEvent += Show_CloseEvent;
-                                        dia.Children.Add(cc);
+                                        dia.Children.Remove(loadControl);
+                                        Control.ShowControl showControl = new Control.ShowControl( "无法获取设备类型");
+                                        showControl.CloseEvent += Show_CloseEvent;
+                                        dia.Children.Add(showControl);
                                     });
                                 }
                             });
@@ -476,11 +476,11 @@ namespace ConfigurationManagement
                             // abandoned.
                             this.Dispatcher.Invoke(() =>
                             {
-                                dia.Children.Remove(ele);
+                                dia.Children.Remove(loadControl);
                                 service?.Close();
-                                Control.ShowControl cd = new Control.ShowControl("请求超时，无法唤醒设备");
-                                cd.CloseEvent += Show_CloseEvent;
-                                dia.Children.Add(cd);
+                                Control.ShowControl showControl = new Control.ShowControl("请求超时，无法唤醒设备");
+                                showControl.CloseEvent += Show_CloseEvent;
+                                dia.Children.Add(showControl);
                             });
                             
                         }
@@ -492,11 +492,11 @@ namespace ConfigurationManagement
                 {
                     // Only synchronous failures while opening the port or sending the first packet
                     // reach here.
-                    dia.Children.Remove(ele);
+                    dia.Children.Remove(loadControl);
                     service?.Close();
-                    Control.ShowControl cd = new Control.ShowControl(err.Message);
-                    cd.CloseEvent += Show_CloseEvent;
-                    dia.Children.Add(cd);
+                    Control.ShowControl showControl = new Control.ShowControl(err.Message);
+                    showControl.CloseEvent += Show_CloseEvent;
+                    dia.Children.Add(showControl);
                 }
             }
             else
@@ -968,24 +968,24 @@ namespace ConfigurationManagement
                         {
                             // Threshold replies carry a type byte and then a 4-byte float decoded
                             // by Tool.Extend.ToFloat. A type other than 4, 5 or 6 is ignored.
-                            var ss = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
-                            viewModel.DevBaseInfo.ThresholdTemp = ss;
+                            var value = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
+                            viewModel.DevBaseInfo.ThresholdTemp = value;
                             if (IsAllowSync)
-                                viewModel.PCBaseInfo.ThresholdTemp = ss;
+                                viewModel.PCBaseInfo.ThresholdTemp = value;
                         }
                         else if(obj.Data[0]==0x05)
                         {
-                            var ss = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
-                            viewModel.DevBaseInfo.ThresholdLight = ss;
+                            var value = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
+                            viewModel.DevBaseInfo.ThresholdLight = value;
                             if (IsAllowSync)
-                                viewModel.PCBaseInfo.ThresholdLight = ss;
+                                viewModel.PCBaseInfo.ThresholdLight = value;
                         }
                         else if (obj.Data[0] == 0x06)
                         {
-                            var ss = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
-                            viewModel.DevBaseInfo.ThresholdPressure = ss;
+                            var value = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
+                            viewModel.DevBaseInfo.ThresholdPressure = value;
                             if (IsAllowSync)
-                                viewModel.PCBaseInfo.ThresholdPressure = ss;
+                                viewModel.PCBaseInfo.ThresholdPressure = value;
                         }
                         
                     }
@@ -997,21 +997,21 @@ namespace ConfigurationManagement
 
                         if (obj.Data[0] == 0x04)
                         {
-                            var tt = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
-                            viewModel.DevBaseInfo.RealTimeTemp = tt;
-                            viewModel.PCBaseInfo.RealTimeTemp = tt;
+                            var value = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
+                            viewModel.DevBaseInfo.RealTimeTemp = value;
+                            viewModel.PCBaseInfo.RealTimeTemp = value;
                         }
                         else if (obj.Data[0] == 0x05)
                         {
-                            var tt = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
-                            viewModel.DevBaseInfo.RealTimeLight = tt;
-                            viewModel.PCBaseInfo.RealTimeLight = tt;
+                            var value = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
+                            viewModel.DevBaseInfo.RealTimeLight = value;
+                            viewModel.PCBaseInfo.RealTimeLight = value;
                         }
                         else if (obj.Data[0] == 0x06)
                         {
-                            var tt = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
-                            viewModel.DevBaseInfo.RealTimePressure = tt;
-                            viewModel.PCBaseInfo.RealTimePressure = tt;
+                            var value = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 1, 4));
+                            viewModel.DevBaseInfo.RealTimePressure = value;
+                            viewModel.PCBaseInfo.RealTimePressure = value;
                         }
                     }
                     break;
@@ -1096,42 +1096,42 @@ namespace ConfigurationManagement
                         }
                         else if (obj.Data[0] == 0x53)
                         {
-                            var tt =Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 2, 4));
-                            viewModel.DevBaseInfo.ThresholdTemp = tt;
+                            var value =Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 2, 4));
+                            viewModel.DevBaseInfo.ThresholdTemp = value;
                             if (IsAllowSync)
-                                viewModel.PCBaseInfo.ThresholdTemp = tt;
-                            var tt2 = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 8, 4));
-                            viewModel.DevBaseInfo.ThresholdHum = tt2;
+                                viewModel.PCBaseInfo.ThresholdTemp = value;
+                            var value2 = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 8, 4));
+                            viewModel.DevBaseInfo.ThresholdHum = value2;
                             if (IsAllowSync)
-                                viewModel.PCBaseInfo.ThresholdHum = tt2;
+                                viewModel.PCBaseInfo.ThresholdHum = value2;
                         }
                         else if (obj.Data[0] == 0x54)
                         {
-                            var tt = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 2, 4));
-                            viewModel.DevBaseInfo.RealTimeTemp = tt;
-                            viewModel.PCBaseInfo.RealTimeTemp = tt;
-                            var tt2 = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 8, 4));
-                            viewModel.DevBaseInfo.RealTimeHum = tt2;
-                            viewModel.PCBaseInfo.RealTimeHum = tt2;
+                            var value = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 2, 4));
+                            viewModel.DevBaseInfo.RealTimeTemp = value;
+                            viewModel.PCBaseInfo.RealTimeTemp = value;
+                            var value2 = Tool.Extend.ToFloat(Tool.Extend.SubArray(obj.Data, 8, 4));
+                            viewModel.DevBaseInfo.RealTimeHum = value2;
+                            viewModel.PCBaseInfo.RealTimeHum = value2;
                         }
                         else if (obj.Data[0] == 0x52)
                         {
-                            var tt = new Library.Package.FreqPackage( Tool.Extend.SubArray(obj.Data, 2, 8));
-                            viewModel.DevBaseInfo.KCal = tt.StartFreq;
-                            viewModel.DevBaseInfo.BCal = tt.EndFreq;
+                            var freq = new Library.Package.FreqPackage( Tool.Extend.SubArray(obj.Data, 2, 8));
+                            viewModel.DevBaseInfo.KCal = freq.StartFreq;
+                            viewModel.DevBaseInfo.BCal = freq.EndFreq;
                             if (IsAllowSync)
                             {
-                                viewModel.PCBaseInfo.KCal = tt.StartFreq;
-                                viewModel.PCBaseInfo.BCal = tt.EndFreq;
+                                viewModel.PCBaseInfo.KCal = freq.StartFreq;
+                                viewModel.PCBaseInfo.BCal = freq.EndFreq;
                             }
 
-                             var tt2 =new Library.Package.FreqPackage( Tool.Extend.SubArray(obj.Data, 12, 8));
-                            viewModel.DevBaseInfo.KCal1 = tt2.StartFreq;
-                            viewModel.DevBaseInfo.BCal1 =tt2.EndFreq;
+                             var freq2 =new Library.Package.FreqPackage( Tool.Extend.SubArray(obj.Data, 12, 8));
+                            viewModel.DevBaseInfo.KCal1 = freq2.StartFreq;
+                            viewModel.DevBaseInfo.BCal1 =freq2.EndFreq;
                             if (IsAllowSync)
                             {
-                                viewModel.PCBaseInfo.KCal1 = tt2.StartFreq;
-                                viewModel.PCBaseInfo.BCal1 = tt2.EndFreq;
+                                viewModel.PCBaseInfo.KCal1 = freq2.StartFreq;
+                                viewModel.PCBaseInfo.BCal1 = freq2.EndFreq;
                             }
                                 
                         }
@@ -1467,8 +1467,8 @@ namespace ConfigurationManagement
                 {
                     all++;
                     showProcessControl.AddTxt(i.Item1+"...", Colors.Gray);
-                    var ss = service.SendAsync(i.Item2,i.Item3);
-                    if (ss == null)
+                    var reply = service.SendAsync(i.Item2,i.Item3);
+                    if (reply == null)
                     {
                         fail++;
                         showProcessControl.AddTxt(i.Item1 + " 超时", Colors.Red);
@@ -1589,17 +1589,17 @@ namespace ConfigurationManagement
                 {
                     all++;
                     showProcessControl.AddTxt(i.Item1 + "...", Colors.Gray);
-                    var ss = service.SendAsync(i.Item2,i.Item3);
+                    var reply = service.SendAsync(i.Item2,i.Item3);
                     // If the reset, always the first package, gets no reply, the reads are
                     // abandoned and polling resumes.
-                    if (all == 1 && ss == null)
+                    if (all == 1 && reply == null)
                     {
                         showProcessControl.AddTxt("复位失败", Colors.Gray);
                         showProcessControl.SetBtnShow();
                         IsSendRealTimePackage = true;
                         return;
                     }
-                    if (ss == null)
+                    if (reply == null)
                     {
                         fail++;
                         showProcessControl.AddTxt(i.Item1 + " 超时", Colors.Red);
@@ -1623,9 +1623,9 @@ namespace ConfigurationManagement
         private void TextBoxPlSatrt_LostFocus(object sender, RoutedEventArgs e)
         {
             var tb = sender as TextBox;
-            if (int.TryParse(tb.Text, out int xx))
+            if (int.TryParse(tb.Text, out int value))
             {
-                if (xx > viewModel.PCBaseInfo.EndFreq)
+                if (value > viewModel.PCBaseInfo.EndFreq)
                     tb.Text = viewModel.PCBaseInfo.EndFreq.ToString();
             }
         }
@@ -1636,9 +1636,9 @@ namespace ConfigurationManagement
         private void TextBoxPlEnd_LostFocus(object sender, RoutedEventArgs e)
         {
             var tb = sender as TextBox;
-            if (int.TryParse(tb.Text, out int xx))
+            if (int.TryParse(tb.Text, out int value))
             {
-                if (xx < viewModel.PCBaseInfo.StartFreq)
+                if (value < viewModel.PCBaseInfo.StartFreq)
                     tb.Text = viewModel.PCBaseInfo.StartFreq.ToString();
             }
         }
@@ -1649,9 +1649,9 @@ namespace ConfigurationManagement
         private void TextBoxSendFreq_LostFocus(object sender, RoutedEventArgs e)
         {
             var tb = sender as TextBox;
-            if (int.TryParse(tb.Text, out int xx))
+            if (int.TryParse(tb.Text, out int value))
             {
-                if (xx < 0 || xx > 22)
+                if (value < 0 || value > 22)
                     tb.Text = 22.ToString();
             }
         }
@@ -1662,9 +1662,9 @@ namespace ConfigurationManagement
         private void TextBoxReSend_LostFocus(object sender, RoutedEventArgs e)
         {
             var tb = sender as TextBox;
-            if (int.TryParse(tb.Text, out int xx))
+            if (int.TryParse(tb.Text, out int value))
             {
-                if (xx < 0 || xx > 255)
+                if (value < 0 || value > 255)
                     tb.Text = 0.ToString();
             }
         }
@@ -1672,14 +1672,14 @@ namespace ConfigurationManagement
         private void TextBoxCjCry_LostFocus(object sender, RoutedEventArgs e)
         {
             var tb = sender as TextBox;
-            if (int.TryParse(tb.Text, out int xx))
+            if (int.TryParse(tb.Text, out int value))
             {
-                if (xx < 10)
+                if (value < 10)
                     tb.Text = 20.ToString();
-                else if (xx > 86400)
+                else if (value > 86400)
                     tb.Text = 86400.ToString();
 
-                if (xx > viewModel.PCBaseInfo.SendCycle)
+                if (value > viewModel.PCBaseInfo.SendCycle)
                     tb.Text = viewModel.PCBaseInfo.SendCycle.ToString();
             }
         }
@@ -1687,13 +1687,13 @@ namespace ConfigurationManagement
         private void TextBoxFbCry_LostFocus(object sender, RoutedEventArgs e)
         {
             var tb = sender as TextBox;
-            if (int.TryParse(tb.Text, out int xx))
+            if (int.TryParse(tb.Text, out int value))
             {
-                if (xx < 10)
+                if (value < 10)
                     tb.Text = 10.ToString();
-                else if (xx > 86400)
+                else if (value > 86400)
                     tb.Text = 86400.ToString();
-                if (xx < viewModel.PCBaseInfo.CollectCycle)
+                if (value < viewModel.PCBaseInfo.CollectCycle)
                     tb.Text = viewModel.PCBaseInfo.CollectCycle.ToString();
             }
         }
@@ -1705,7 +1705,7 @@ namespace ConfigurationManagement
         {
             IsSendRealTimePackage = false;
             // The byte paired with the request is the frame code its reply is expected under.
-            var packages =new Tuple<string, Library.Package.Package,byte>("LoRa测试", new Library.Package.Package(0x06, new byte[] { 0x00 }), 0x06);
+            var request =new Tuple<string, Library.Package.Package,byte>("LoRa测试", new Library.Package.Package(0x06, new byte[] { 0x00 }), 0x06);
             #region task
             Control.ShowProcessControl showProcessControl = new Control.ShowProcessControl();
             showProcessControl.CloseEvent += ShowProcessControl_CloseEvent;
@@ -1713,11 +1713,11 @@ namespace ConfigurationManagement
             #endregion
             Task.Run(() =>
             {
-                showProcessControl.AddTxt(packages.Item1 + "...", Colors.Gray);
-                var ss = service.SendAsync(packages.Item2, packages.Item3);
+                showProcessControl.AddTxt(request.Item1 + "...", Colors.Gray);
+                var reply = service.SendAsync(request.Item2, request.Item3);
                 try
                 {
-                    if (ss == null)
+                    if (reply == null)
                     {
                         showProcessControl.AddTxt("通信链路有问题", Colors.Red);
 
@@ -1726,11 +1726,11 @@ namespace ConfigurationManagement
                     {
                         // Bytes 3–6 of the reply hold the signal readings. A reply shorter than 7
                         // bytes throws and is logged below.
-                        var xx = Tool.Extend.SubArray(ss.Data, 3, 4);
+                        var signal = Tool.Extend.SubArray(reply.Data, 3, 4);
                         // RSSI is a 16-bit value in platform byte order, which is little-endian on
                         // Windows. For example, B5 FF gives −75. SNR is a signed byte, so F6 gives
                         // −10. SF is an unsigned byte.
-                        showProcessControl.AddTxt($"Rssi:{BitConverter.ToInt16(xx, 0)}  Snr:{(sbyte)xx[2]}  SF:{xx[3]}", Colors.Green);
+                        showProcessControl.AddTxt($"Rssi:{BitConverter.ToInt16(signal, 0)}  Snr:{(sbyte)signal[2]}  SF:{signal[3]}", Colors.Green);
                         
                     }
                 }
@@ -1753,7 +1753,7 @@ namespace ConfigurationManagement
         private void btn_485test_Click(object sender, RoutedEventArgs e)
         {
             IsSendRealTimePackage = false;
-            var packages = new Tuple<string, Library.Package.Package, byte>("485/232测试", new Library.Package.Package(0x06, new byte[] { 0x01 }), 0x06);
+            var request = new Tuple<string, Library.Package.Package, byte>("485/232测试", new Library.Package.Package(0x06, new byte[] { 0x01 }), 0x06);
             #region task
             Control.ShowProcessControl showProcessControl = new Control.ShowProcessControl();
             showProcessControl.CloseEvent += ShowProcessControl_CloseEvent;
@@ -1761,7 +1761,7 @@ namespace ConfigurationManagement
             #endregion
             Task.Run(() =>
             {
-                showProcessControl.AddTxt(packages.Item1 + "...", Colors.Gray);
+                showProcessControl.AddTxt(request.Item1 + "...", Colors.Gray);
                 // Must stay ahead of the timeout below. Max on an empty sequence throws
                 // InvalidOperationException.
                 if (!viewModel.PCBaseInfo.ScriptInfoList.ToList().Exists(i => i.ScriptEnable == true))
@@ -1784,11 +1784,11 @@ namespace ConfigurationManagement
                 // test is over and true to keep listening. The overall timeout is the longest
                 // enabled script period plus 2 seconds, in milliseconds. For example, a longest
                 // period of 30 gives 32000.
-                service.SendLongAsync(packages.Item2, packages.Item3, (packx) =>
+                service.SendLongAsync(request.Item2, request.Item3, (reply) =>
                 {
                     try
                     {
-                        if (packx == null)
+                        if (reply == null)
                         {
                             showProcessControl.AddTxt("测试超时", Colors.Red);
                             showProcessControl.SetBtnShow();
@@ -1800,12 +1800,12 @@ namespace ConfigurationManagement
                         // script index, Data[4] the port (0 for 485, otherwise 232), Data[5] 0 for
                         // sent and otherwise for received, and the payload starts at byte 6. Other
                         // packets are skipped and listening goes on.
-                        if (packx.Data[1] == 0x06 && packx.Data[2] == 0x01)
+                        if (reply.Data[1] == 0x06 && reply.Data[2] == 0x01)
                         {
-                            int i = packx.Data[3];
+                            int i = reply.Data[3];
                           
 
-                            if (packx.Data[5] == 0x00)
+                            if (reply.Data[5] == 0x00)
                             {
                                 // A new send while the previous one is still unanswered means that
                                 // script got no reply. It is counted as failed under its one-based
@@ -1815,7 +1815,7 @@ namespace ConfigurationManagement
                                     fail++;
                                     showProcessControl.AddTxt($"脚本{index} 测试超时", Colors.Red);
                                 }
-                                showProcessControl.AddTxt($"发送 脚本{i + 1} 端口{(packx.Data[4]==0x00?"485":"232")} Data:{Tool.Extend.ToHexString(Tool.Extend.SubArray(packx.Data, 6, packx.Data.Length - 6))} ", Colors.Gray);
+                                showProcessControl.AddTxt($"发送 脚本{i + 1} 端口{(reply.Data[4]==0x00?"485":"232")} Data:{Tool.Extend.ToHexString(Tool.Extend.SubArray(reply.Data, 6, reply.Data.Length - 6))} ", Colors.Gray);
                                 stepover = true;
                                 index = i+1;
 
@@ -1828,7 +1828,7 @@ namespace ConfigurationManagement
                                 // as a failure.
                                 stepover = false;
                                 success++;
-                                showProcessControl.AddTxt($"接收 脚本{i+1} 端口{(packx.Data[4] == 0x00 ? "485" : "232")} Data:{Tool.Extend.ToHexString(Tool.Extend.SubArray(packx.Data, 6, packx.Data.Length - 6))} ", Colors.Green);
+                                showProcessControl.AddTxt($"接收 脚本{i+1} 端口{(reply.Data[4] == 0x00 ? "485" : "232")} Data:{Tool.Extend.ToHexString(Tool.Extend.SubArray(reply.Data, 6, reply.Data.Length - 6))} ", Colors.Green);
 
                                 // The test ends when the last enabled script answers. The match is
                                 // on the title, so it relies on the "脚本n" titles set when the
