@@ -108,10 +108,10 @@ namespace ConfigurationManagement
             {
                 viewModel.DevBaseInfo.ScriptInfoList.Add(new ScriptInfo() { ScriptTitle = "脚本" + (i + 1) });
                 viewModel.PCBaseInfo.ScriptInfoList.Add(new ScriptInfo() { ScriptTitle = "脚本" + (i + 1) });
-                viewModel.DevBaseInfo.ScriptInfoList.CollectionChanged += ScriptInfoList_CollectionChanged;
-                viewModel.PCBaseInfo.ScriptInfoList.CollectionChanged += ScriptInfoList_CollectionChanged1;
-                viewModel.DevBaseInfo.ScriptInfoList.ToList().ForEach(x => x.PropertyChanged += I_PropertyChanged);
-                viewModel.PCBaseInfo.ScriptInfoList.ToList().ForEach(x => x.PropertyChanged += X_PropertyChanged);
+                viewModel.DevBaseInfo.ScriptInfoList.CollectionChanged += DevScriptInfoList_CollectionChanged;
+                viewModel.PCBaseInfo.ScriptInfoList.CollectionChanged += PCScriptInfoList_CollectionChanged;
+                viewModel.DevBaseInfo.ScriptInfoList.ToList().ForEach(x => x.PropertyChanged += DevScriptInfo_PropertyChanged);
+                viewModel.PCBaseInfo.ScriptInfoList.ToList().ForEach(x => x.PropertyChanged += PCScriptInfo_PropertyChanged);
             }
             Task.Run(() =>
             {
@@ -140,21 +140,21 @@ namespace ConfigurationManagement
             this.DataContext = viewModel;
         }
 
-        private void X_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void PCScriptInfo_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            ScriptInfoList_CollectionChanged1(null,null);
+            PCScriptInfoList_CollectionChanged(null,null);
         }
 
-        private void I_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void DevScriptInfo_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            ScriptInfoList_CollectionChanged(null, null);
+            DevScriptInfoList_CollectionChanged(null, null);
         }
 
         /// <summary>
         /// Keeps PCBaseInfo.ScriptInfoListStr as the JSON of the editable script list. It is called
         /// with null arguments from item property changes as well.
         /// </summary>
-        private void ScriptInfoList_CollectionChanged1(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void PCScriptInfoList_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             viewModel.PCBaseInfo.ScriptInfoListStr = Newtonsoft.Json.JsonConvert.SerializeObject(viewModel.PCBaseInfo.ScriptInfoList);
         }
@@ -162,7 +162,7 @@ namespace ConfigurationManagement
         /// <summary>
         /// Keeps DevBaseInfo.ScriptInfoListStr as the JSON of the device's script list.
         /// </summary>
-        private void ScriptInfoList_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void DevScriptInfoList_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             viewModel.DevBaseInfo.ScriptInfoListStr = Newtonsoft.Json.JsonConvert.SerializeObject(viewModel.DevBaseInfo.ScriptInfoList);
             
@@ -229,10 +229,10 @@ namespace ConfigurationManagement
                             {
                                 viewModel.DevBaseInfo.ScriptInfoList.Add(new ScriptInfo() { ScriptTitle = "脚本" + (i + 1) });
                                 viewModel.PCBaseInfo.ScriptInfoList.Add(new ScriptInfo() { ScriptTitle = "脚本" + (i + 1) });
-                                viewModel.DevBaseInfo.ScriptInfoList.CollectionChanged += ScriptInfoList_CollectionChanged;
-                                viewModel.PCBaseInfo.ScriptInfoList.CollectionChanged += ScriptInfoList_CollectionChanged1;
-                                viewModel.DevBaseInfo.ScriptInfoList.ToList().ForEach(x => x.PropertyChanged += I_PropertyChanged);
-                                viewModel.PCBaseInfo.ScriptInfoList.ToList().ForEach(x => x.PropertyChanged += X_PropertyChanged);
+                                viewModel.DevBaseInfo.ScriptInfoList.CollectionChanged += DevScriptInfoList_CollectionChanged;
+                                viewModel.PCBaseInfo.ScriptInfoList.CollectionChanged += PCScriptInfoList_CollectionChanged;
+                                viewModel.DevBaseInfo.ScriptInfoList.ToList().ForEach(x => x.PropertyChanged += DevScriptInfo_PropertyChanged);
+                                viewModel.PCBaseInfo.ScriptInfoList.ToList().ForEach(x => x.PropertyChanged += PCScriptInfo_PropertyChanged);
                             }
                             this.Dispatcher.Invoke(() => { this.DataContext = viewModel; });
                             loadControl.UpdateText("获取设备型号...");
