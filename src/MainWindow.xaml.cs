@@ -35,8 +35,8 @@ namespace ConfigurationManagement
             var handle = new System.Windows.Interop.WindowInteropHelper(sender as Window).Handle;
             var value = GetWindowLong(handle, GWL_STYLE);
             SetWindowLong(handle, GWL_STYLE, value & ~WS_MAXIMIZEBOX);
-            System.Windows.Interop.HwndSource source = System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle);
-            source.AddHook(new System.Windows.Interop.HwndSourceHook(WndProc));
+            System.Windows.Interop.HwndSource source = System.Windows.Interop.HwndSource.FromHwnd(handle);
+            source.AddHook(WndProc);
         }
         #region 屏蔽窗口最大化
         private const int WM_NCLBUTTONDBLCLK = 0x00A3;
@@ -1652,7 +1652,7 @@ namespace ConfigurationManagement
             if (int.TryParse(tb.Text, out int value))
             {
                 if (value < 0 || value > 22)
-                    tb.Text = 22.ToString();
+                    tb.Text = "22";
             }
         }
 
@@ -1665,7 +1665,7 @@ namespace ConfigurationManagement
             if (int.TryParse(tb.Text, out int value))
             {
                 if (value < 0 || value > 255)
-                    tb.Text = 0.ToString();
+                    tb.Text = "0";
             }
         }
 
@@ -1675,9 +1675,9 @@ namespace ConfigurationManagement
             if (int.TryParse(tb.Text, out int value))
             {
                 if (value < 10)
-                    tb.Text = 20.ToString();
+                    tb.Text = "20";
                 else if (value > 86400)
-                    tb.Text = 86400.ToString();
+                    tb.Text = "86400";
 
                 if (value > viewModel.PCBaseInfo.SendCycle)
                     tb.Text = viewModel.PCBaseInfo.SendCycle.ToString();
@@ -1690,9 +1690,9 @@ namespace ConfigurationManagement
             if (int.TryParse(tb.Text, out int value))
             {
                 if (value < 10)
-                    tb.Text = 10.ToString();
+                    tb.Text = "10";
                 else if (value > 86400)
-                    tb.Text = 86400.ToString();
+                    tb.Text = "86400";
                 if (value < viewModel.PCBaseInfo.CollectCycle)
                     tb.Text = viewModel.PCBaseInfo.CollectCycle.ToString();
             }
@@ -1764,7 +1764,7 @@ namespace ConfigurationManagement
                 showProcessControl.AddTxt(request.Item1 + "...", Colors.Gray);
                 // Must stay ahead of the timeout below. Max on an empty sequence throws
                 // InvalidOperationException.
-                if (!viewModel.PCBaseInfo.ScriptInfoList.ToList().Exists(i => i.ScriptEnable == true))
+                if (!viewModel.PCBaseInfo.ScriptInfoList.ToList().Exists(i => i.ScriptEnable))
                 {
                     showProcessControl.AddTxt("无脚本启用,测试停止", Colors.Gray);
                     showProcessControl.SetBtnShow();
@@ -1778,7 +1778,7 @@ namespace ConfigurationManagement
                 var fail = 0;
                 // This is a deferred LINQ query, so Count, Last and Max each re-read the current
                 // enable flags.
-                var enableList = viewModel.PCBaseInfo.ScriptInfoList.Where(i => i.ScriptEnable == true);
+                var enableList = viewModel.PCBaseInfo.ScriptInfoList.Where(i => i.ScriptEnable);
                 all = enableList.Count();
                 // The callback's result goes back to SendLongAsync. It returns false where the
                 // test is over and true to keep listening. The overall timeout is the longest
