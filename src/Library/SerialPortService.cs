@@ -169,7 +169,6 @@ namespace ConfigurationManagement.Library
             {
                 Task.Run(() =>
                 {
-                    Package.Package p = null;
                     while (true)
                     {
                         // The timeout restarts with each received package, matching or not.
@@ -177,8 +176,7 @@ namespace ConfigurationManagement.Library
                         {
                             if (data.Frame == frame || (data.Frame == 0xFF && (!(data.Data != null && data.Data.Length >= 2 && data.Data[0] != frame) || data.Data[1] == frame)))
                             {
-                                p = data;
-                                var m = action?.Invoke(p);
+                                var m = action?.Invoke(data);
                                 if(m.HasValue && !m.Value)
                                 {
                                     return;

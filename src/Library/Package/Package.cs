@@ -75,8 +75,7 @@ namespace ConfigurationManagement.Library.Package
         /// </summary>
         public void Add(byte frame, byte[] data)
         {
-                data = Data.Concat(new byte[] { frame }).Concat(data).ToArray();
-            Data = data;
+            Data = Data.Concat(new byte[] { frame }).Concat(data).ToArray();
         }
 
 
@@ -90,8 +89,8 @@ namespace ConfigurationManagement.Library.Package
             list.AddRange(Data);
             // Checksum is taken before header and trailer are added, so it covers only frame and
             // data.
-            var Sign = list.ToArray().GetXor();
-            list.Add(Sign);
+            var sign = list.ToArray().GetXor();
+            list.Add(sign);
             list.Add(0xEC);
             list.Add(0xED);
             list.Insert(0, 0xDE);
