@@ -1771,7 +1771,7 @@ namespace ConfigurationManagement
                     IsSendRealTimePackage = true;
                     return;
                 }
-                bool stepover = false;
+                bool awaitingReply = false;
                 var index = 0;
                 var all = 0;
                 var success = 0;
@@ -1810,13 +1810,13 @@ namespace ConfigurationManagement
                                 // A new send while the previous one is still unanswered means that
                                 // script got no reply. It is counted as failed under its one-based
                                 // number kept in index.
-                                if (stepover)
+                                if (awaitingReply)
                                 {
                                     fail++;
                                     showProcessControl.AddTxt($"脚本{index} 测试超时", Colors.Red);
                                 }
                                 showProcessControl.AddTxt($"发送 脚本{i + 1} 端口{(reply.Data[4]==0x00?"485":"232")} Data:{Tool.Extend.ToHexString(Tool.Extend.SubArray(reply.Data, 6, reply.Data.Length - 6))} ", Colors.Gray);
-                                stepover = true;
+                                awaitingReply = true;
                                 index = i+1;
 
 
@@ -1826,7 +1826,7 @@ namespace ConfigurationManagement
                             {
                                 // A reply clears the pending flag so the next send is not counted
                                 // as a failure.
-                                stepover = false;
+                                awaitingReply = false;
                                 success++;
                                 showProcessControl.AddTxt($"接收 脚本{i+1} 端口{(reply.Data[4] == 0x00 ? "485" : "232")} Data:{Tool.Extend.ToHexString(Tool.Extend.SubArray(reply.Data, 6, reply.Data.Length - 6))} ", Colors.Green);
 

@@ -176,8 +176,8 @@ namespace ConfigurationManagement.Library
                         {
                             if (data.Frame == frame || (data.Frame == 0xFF && (!(data.Data != null && data.Data.Length >= 2 && data.Data[0] != frame) || data.Data[1] == frame)))
                             {
-                                var m = action?.Invoke(data);
-                                if(m.HasValue && !m.Value)
+                                var keepListening = action?.Invoke(data);
+                                if(keepListening.HasValue && !keepListening.Value)
                                 {
                                     return;
                                 }
